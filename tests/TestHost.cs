@@ -27,6 +27,7 @@ namespace WelveNix.Tests
 
         protected TestHost()
         {
+            HttpContext.Current = null;
             NextRequest();
             using (var db = new WelveNixDB())
                 db.Database.ExecuteSqlCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql")));
