@@ -32,7 +32,8 @@ namespace WelveNix.BLL
         public static string JsVer { get { return "?v" + DateTime.Now.ToString("yyyyMMddHHmmss"); } set { _JsVer = value; } }
 
         public static void Load() { 
-            
+            Pager_Count = 15;
+            LoadLanguage();
         }
 
         public static void LoadLanguage() {

@@ -243,7 +243,7 @@ namespace WelveNix.BLL
                 var sc = new UploadLogSC { FileUrl = fileurl };
                 var model = UploadLog.SearchOne(sc, dbContext);
                 model.RelCount = 1;
-                model.Update(dbContext);
+                model.UpdateAndFlush(dbContext);
             }
         }
 
@@ -253,6 +253,11 @@ namespace WelveNix.BLL
         /// <param name="fileurl"></param>
         public static void DeleteFileByPath(string fileurl)
         {
+            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileurl.TrimStart('~', '/'));
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
         }
 
     }
