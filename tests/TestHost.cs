@@ -10,7 +10,7 @@ using Xunit;
 namespace WelveNix.Tests
 {
     /// <summary>
-    /// What the ASP.NET host does before a request, and a new database from schema.sql for each test class.
+    /// What the ASP.NET host does before a request, and a new database from schema.sql for each test.
     /// </summary>
     public abstract class TestHost
     {
