@@ -41,8 +41,7 @@ namespace LansumCommon
 
         public static void Update<T>(this T entity, DbContext db) where T : class
         {
-            var entry = db.Entry(entity);
-            if (entry.State != EntityState.Added) entry.State = EntityState.Modified;
+            db.Entry(entity).State = EntityState.Modified;
         }
 
         public static void CreateAndFlush<T>(this T entity, DbContext db) where T : class
@@ -159,12 +158,10 @@ namespace LansumCommon.Net
 
         public static MailMessage MailMessage2(string from, string displayName, string to, string subject, string body, string[] attachFiles)
         {
-            var message = new MailMessage(new MailAddress(from, displayName, Encoding.UTF8), new MailAddress(to))
+            return new MailMessage(new MailAddress(from, displayName, Encoding.UTF8), new MailAddress(to))
             {
                 Subject = subject, Body = body, SubjectEncoding = Encoding.UTF8, BodyEncoding = Encoding.UTF8
             };
-            foreach (var file in attachFiles ?? new string[0]) message.Attachments.Add(new Attachment(file));
-            return message;
         }
     }
 }
