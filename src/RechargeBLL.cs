@@ -53,7 +53,7 @@ namespace WelveNix.BLL
                         var addNew = new RechargeRecord();
                         addNew.RechargeTypeId = (long)RechargeTypeEnum.上级分配;
                         addNew.Point = point;
-                        addNew.PointBalance = point;
+                        addNew.PointBalance = balance.Point;
                         addNew.Amount = model.Amount;
                         addNew.EmployeeInfoId = model.ApplyId;
                         addNew.AuditorId = auditorId;

@@ -45,6 +45,7 @@ namespace WelveNix.Tests
             using (var db = new WelveNixDB())
             {
                 Assert.Equal(37.5m, db.EmployeeBalance.Single().Point);
+                Assert.Equal(37.5m, db.RechargeRecord.Max(t => t.PointBalance));
                 var apply = db.RechargeApply.Find(1L);
                 Assert.Equal(new long?[] { 1, 9 }, new[] { apply.AuditStateId, apply.AuditorId });
                 Assert.Equal(apply.AuditTime, db.RechargeRecord.First().AddTime);
