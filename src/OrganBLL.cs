@@ -24,8 +24,8 @@ namespace WelveNix.BLL
                     org_point.wuPoint = wu;
                     org_point.wanPoint = wan;
                     org_point.zaoTime = "6:00:00-10:00:00";
-                    org_point.wuTIme = "16:00:00-23:59:59";
-                    org_point.wanTime = "6:00:00-10:00:00";
+                    org_point.wuTIme = "10:00:00-16:00:00";
+                    org_point.wanTime = "16:00:00-23:59:59";
                     org_point.CreateAndFlush(dbContext);
                 }
             }

@@ -83,7 +83,7 @@ namespace WelveNix.Tests
 
                 var point = db.Rel_Org_Point.AsNoTracking().Single();
                 Assert.Equal(canteen.OrganizeId, point.OrganizeId);
-                Assert.Equal("3/6/4 6:00:00-10:00:00 16:00:00-23:59:59 6:00:00-10:00:00",
+                Assert.Equal("3/6/4 6:00:00-10:00:00 10:00:00-16:00:00 16:00:00-23:59:59",
                     point.zaoPoint + "/" + point.wuPoint + "/" + point.wanPoint + " " + point.zaoTime + " " + point.wuTIme + " " + point.wanTime);
             }
         }
