@@ -242,7 +242,7 @@ namespace WelveNix.BLL
             {
                 var sc = new UploadLogSC { FileUrl = fileurl };
                 var model = UploadLog.SearchOne(sc, dbContext);
-                model.RelCount = 1;
+                model.RelCount++;
                 model.UpdateAndFlush(dbContext);
             }
         }

@@ -28,9 +28,10 @@ namespace WelveNix.Tests
                 db.SaveChanges();
             }
             EmployeeBLL.UpdateReCount("/upload/a.doc");
+            EmployeeBLL.UpdateReCount("/upload/a.doc");
 
             using (var db = new WelveNixDB())
-                Assert.Equal(1, db.UploadLog.Single().RelCount);
+                Assert.Equal(2, db.UploadLog.Single().RelCount);
         }
 
         [Fact]
