@@ -57,7 +57,7 @@ namespace WelveNix.BLL
 
                 try
                 {
-                    if (string.IsNullOrEmpty(ToEmail))
+                    if (string.IsNullOrEmpty(Email))
                     {
                         emailLog.RetCode = "邮箱为空";
                         emailLog.IsSuccess = false;
