@@ -242,6 +242,7 @@ namespace WelveNix.BLL
             {
                 var sc = new UploadLogSC { FileUrl = fileurl };
                 var model = UploadLog.SearchOne(sc, dbContext);
+                if (model == null) return;
                 model.RelCount++;
                 model.UpdateAndFlush(dbContext);
             }
