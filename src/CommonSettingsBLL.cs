@@ -20,7 +20,7 @@ namespace WelveNix.BLL
         }
 
         public static string GetLanguageCode(int l) {
-            return LanguageArr.FirstOrDefault(t => t.id == l).code;
+            return LanguageArr.FirstOrDefault(t => t.id == l)?.code;
         }
 
         public static string GetLanguageJSON() {
