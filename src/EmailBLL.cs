@@ -65,8 +65,11 @@ namespace WelveNix.BLL
                     else
                     {
                         //设置邮件格式
-                        MailMessage Message = SendMail2.MailMessage2(address, ConfigurationManager.AppSettings["MailDisplayName"], Email, title, EmailInfo, null);
-                        smtp.Send(Message);
+                        using (smtp)
+                        using (MailMessage Message = SendMail2.MailMessage2(address, ConfigurationManager.AppSettings["MailDisplayName"], Email, title, EmailInfo, null))
+                        {
+                            smtp.Send(Message);
+                        }
                         emailLog.RetCode = "成功";
                         emailLog.IsSuccess = true;
                     }
