@@ -101,8 +101,7 @@ namespace WelveNix.BLL
             string MailPassword = System.Configuration.ConfigurationManager.AppSettings["MailPassword"];
 
             //建立SMTP客户端,初始化一个 System.Net.Mail.SmtpClient 类的新实例
-            SmtpClient smtp = SendMail2.MailSmtpServer(MailHost, MailUserName, MailPassword);
-            return smtp;
+            return SendMail2.MailSmtpServer(MailHost, MailUserName, MailPassword);
         }
     }
 }

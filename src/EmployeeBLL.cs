@@ -39,8 +39,7 @@ namespace WelveNix.BLL
         /// <returns></returns>
         public static BaseUserInfo GetCookieEmployeeInfo()
         {
-            var user = LoginCookies.GetCookie(CookieKey);
-            return user;
+            return LoginCookies.GetCookie(CookieKey);
         }
 
         /// <summary>
